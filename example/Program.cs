@@ -1,10 +1,12 @@
 /*
  * Does the Unity engine's part for the scripts under src/, and no more: builds in code the scene
  * that Unity would load (the engine's scene and prefab files are not written), loads it, runs
- * frames and prints what the map holds.
+ * frames and prints what the map holds. Then each line of standard input holds the player's
+ * input for a number of frames, after which the round's state is printed.
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -49,10 +51,15 @@ public class Game
         CityGenerator cityGenerator = city.AddComponent<CityGenerator>();
         cityGenerator.ROAD = road;
         cityGenerator.CENTER_BUILDING = building;
-        cityGenerator.SCHOOL = new GameObject("SCHOOL");
         cityGenerator.TREE = new GameObject("TREE");
 
         Game game = new Game { map = new GameObject("MAP"), controller = new GameObject("CONTROLLER") };
+        // The goal: a trigger box at the world origin that ends the round.
+        cityGenerator.SCHOOL = new GameObject("SCHOOL");
+        BoxCollider goal = cityGenerator.SCHOOL.AddComponent<BoxCollider>();
+        goal.isTrigger = true;
+        goal.size = new Vector3(10, 10, 10);
+        cityGenerator.SCHOOL.AddComponent<EndTrigger>().GAME_CONTROLLER = game.controller;
         MapGenerator mapGenerator = game.map.AddComponent<MapGenerator>();
         mapGenerator.TERRAIN = terrain;
         mapGenerator.CITY = city;
@@ -89,6 +96,19 @@ public class Game
     }
 
     public PeonController Player => Children(controller, o => o.tag == "main")[0].GetComponent<PeonController>();
+
+    public List<GameObject> Ghosts => Children(controller, o => o.tag == "replay");
+
+    /// <summary>Holds the input for that many frames.</summary>
+    public void Play(int frames, float vertical, float horizontal, float mouseX, float mouseY, bool jump)
+    {
+        Input.SetAxis("Vertical", vertical);
+        Input.SetAxis("Horizontal", horizontal);
+        Input.SetAxis("Mouse X", mouseX);
+        Input.SetAxis("Mouse Y", mouseY);
+        Input.SetKey(KeyCode.Space, jump);
+        for (int i = 0; i < frames; i++) Scene.Frame();
+    }
 }
 
 public static class Program
@@ -103,5 +123,28 @@ public static class Program
         Console.WriteLine($"trees: {Game.Children(city, o => o.name == "TREE").Count}");
         Console.WriteLine($"school: {Game.Children(city, o => o.name == "SCHOOL")[0].transform.position}");
         Console.WriteLine($"player spawn: {game.Player.transform.position}");
+
+        Console.WriteLine("input lines: <frames> <Vertical> <Horizontal> <Mouse X> <Mouse Y> [jump]");
+        Controller controller = game.controller.GetComponent<Controller>();
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            float[] axes = new float[4];
+            bool valid = words.Length >= 5 && int.TryParse(words[0], out int frames) && frames >= 0;
+            for (int i = 0; valid && i < 4; i++)
+            {
+                valid = float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out axes[i]);
+            }
+            if (!valid)
+            {
+                if (words.Length > 0) Console.Error.WriteLine($"not an input line: {line}");
+                continue;
+            }
+            game.Play(int.Parse(words[0]), axes[0], axes[1], axes[2], axes[3], words.Length > 5 && words[5] == "jump");
+            PeonController player = game.Player;
+            Console.WriteLine($"timer {controller.TIMER_TEXT.text} score {controller.SCORE_TEXT.text} position {player.transform.position} " +
+                $"forward {player.transform.forward} grounded {player.isGrounded} ghosts {game.Ghosts.Count}");
+        }
     }
 }

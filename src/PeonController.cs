@@ -28,15 +28,13 @@ public class PeonController : MonoBehaviour
         }
     }
 
-    // Start is called before the first frame update
-    void Start()
+    // Awake runs inside Instantiate, so the peon has its DATA before the caller records into it
+    void Awake()
     {
         DATA = new PeonWrapper();
         DATA.ORIGIN = new PartitionInput(transform.position, transform.rotation);
     }
     void Update(){
-        // Taken after the physics callbacks, so Animate can see grounded/airborne transitions.
-        wasGrounded = isGrounded;
     }
     public void ResetInput() {
         transform.position = DATA.ORIGIN.position;
@@ -52,10 +50,9 @@ public class PeonController : MonoBehaviour
     }
 
     /// <summary>
-    /// Vector2 parameters drop the z component of the Vector3 positions, so MoveSpeed reflects only
-    /// x/y movement.
+    /// MoveSpeed measures the movement over the ground, the x/z plane.
     /// </summary>
-    public void Animate(Vector2 previousPos, Vector2 currentPos)
+    public void Animate(Vector3 previousPos, Vector3 currentPos)
     {
         m_animator.SetBool("Grounded", isGrounded);
         if (!wasGrounded && isGrounded)
@@ -66,7 +63,7 @@ public class PeonController : MonoBehaviour
         {
             m_animator.SetTrigger("Jump");
         }
-        m_animator.SetFloat("MoveSpeed", (previousPos - currentPos).magnitude * 15);
+        m_animator.SetFloat("MoveSpeed", new Vector2(previousPos.x - currentPos.x, previousPos.z - currentPos.z).magnitude * 15);
 
         if (!wasGrounded && isGrounded)
         {
@@ -76,6 +73,8 @@ public class PeonController : MonoBehaviour
         {
             m_animator.SetTrigger("Jump");
         }
+        // Taken after the triggers, since the physics step comes between two calls.
+        wasGrounded = isGrounded;
     }
 
     public void PlayInput() {

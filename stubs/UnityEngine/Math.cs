@@ -15,7 +15,6 @@ namespace UnityEngine
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator *(float d, Vector2 a) => a * d;
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         /// <summary>Unsigned angle in degrees, 0 to 180.</summary>
         public static float Angle(Vector2 from, Vector2 to)
         {

@@ -2,12 +2,26 @@
 // inspector attributes. Nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
     public class Mesh
     {
-        public Vector3[] vertices = new Vector3[0];
+        Vector3[] points = new Vector3[0];
+        /// <summary>The corners of the vertices' box, which the physics step checks first.</summary>
+        internal Vector3 min, max;
+
+        public Vector3[] vertices
+        {
+            get => points;
+            set
+            {
+                points = value;
+                min = new Vector3(value.DefaultIfEmpty().Min(v => v.x), value.DefaultIfEmpty().Min(v => v.y), value.DefaultIfEmpty().Min(v => v.z));
+                max = new Vector3(value.DefaultIfEmpty().Max(v => v.x), value.DefaultIfEmpty().Max(v => v.y), value.DefaultIfEmpty().Max(v => v.z));
+            }
+        }
         public int[] triangles = new int[0];
         public Vector2[] uv = new Vector2[0];
         /// <summary>There is no renderer, so normals are not kept.</summary>
@@ -27,11 +41,15 @@ namespace UnityEngine
 
     public class Camera : Behaviour { }
 
+    /// <summary>Keeps the parameters it is given; a trigger reads as a bool.</summary>
     public class Animator : Behaviour
     {
-        public void SetBool(string name, bool value) { }
-        public void SetFloat(string name, float value) { }
-        public void SetTrigger(string name) { }
+        readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
+        public void SetBool(string name, bool value) { parameters[name] = value ? 1 : 0; }
+        public void SetFloat(string name, float value) { parameters[name] = value; }
+        public void SetTrigger(string name) { parameters[name] = 1; }
+        public bool GetBool(string name) => GetFloat(name) != 0;
+        public float GetFloat(string name) => parameters.TryGetValue(name, out float v) ? v : 0;
     }
 
     public static class Cursor

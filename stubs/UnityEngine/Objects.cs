@@ -76,6 +76,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component, new() => Attach(new T());
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         /// <summary>This object first, then its children depth first.</summary>
         public T GetComponentInChildren<T>()
