@@ -54,8 +54,9 @@ public class Controller : MonoBehaviour
         CURRENT_PEON.transform.gameObject.tag = "main";
         // create the others
         var folderPath = System.IO.Path.Combine(Application.persistentDataPath, "saved-peons");
-        // Directory.GetFiles throws if folderPath does not exist.
-        var paths = System.IO.Directory.GetFiles(folderPath, ".peon");
+        // Created first, since Directory.GetFiles throws if folderPath does not exist.
+        System.IO.Directory.CreateDirectory(folderPath);
+        var paths = System.IO.Directory.GetFiles(folderPath, "*.peon");
         foreach (var path in paths)
         {
             loadPeon(path);
@@ -119,10 +120,17 @@ public class Controller : MonoBehaviour
     private void savePeon(PeonController pc)
     {
         PEONS.Add(pc);
+        var path = System.IO.Path.Combine(Application.persistentDataPath, "saved-peons", System.Guid.NewGuid() + ".peon");
+        File.WriteAllText(path, JsonUtility.ToJson(pc.DATA));
     }
     private void loadPeon(string path)
     {
-        return;
+        PeonWrapper data = JsonUtility.FromJson<PeonWrapper>(File.ReadAllText(path));
+        GameObject instance = Instantiate(PEON_TEMPLATE, data.ORIGIN.position, data.ORIGIN.rotation, transform);
+        PeonController peon = instance.GetComponent<PeonController>();
+        peon.DATA = data;
+        instance.tag = "replay";
+        PEONS.Add(peon);
     }
 
     private PeonController.PartitionInput PlayGetNextInput(float dt)

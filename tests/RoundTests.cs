@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-public class RoundTests
+public class RoundTests : SceneTest
 {
-    static T Private<T>(object target, string field) =>
-        (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
     static Vector2 Ground(Vector3 v) => new Vector2(v.x, v.z);
 
     /// <summary>The game with its player standing on the ground.</summary>
@@ -24,6 +22,27 @@ public class RoundTests
     static void PlayUntilGhosts(Game game, int ghosts)
     {
         for (int i = 0; i < 5000 && game.Ghosts.Count < ghosts; i++) game.Play(1, 0, 0, 0, 0, false);
+    }
+
+    [Fact]
+    public void TimedOutRoundIsSavedAndReplaysAsAGhostInTheNextRun()
+    {
+        Game game = Game.Load(g => g.controller.GetComponent<Controller>().TIMER = 1);
+        game.Play(20, 1, 0, 10, 0, false);
+        PlayUntilGhosts(game, 1);
+        PeonController.PartitionInput[] poses = game.Ghosts[0].GetComponent<PeonController>().DATA.PARTITION.ToArray();
+        Vector3 origin = game.Ghosts[0].GetComponent<PeonController>().DATA.ORIGIN.position;
+        Assert.Single(Directory.GetFiles(Path.Combine(dataPath, "saved-peons"), "*.peon"));
+
+        game = Game.Load();
+        PeonController ghost = Assert.Single(game.Ghosts).GetComponent<PeonController>();
+        Assert.Equal(origin, ghost.DATA.ORIGIN.position);
+        foreach (PeonController.PartitionInput pose in poses)
+        {
+            game.Play(1, 0, 0, 0, 0, false);
+            Assert.Equal(Ground(pose.position), Ground(ghost.transform.position));
+            Assert.Equal(pose.rotation.ToString(), ghost.transform.rotation.ToString());
+        }
     }
 
     [Fact]

@@ -9,11 +9,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class WorldTests
+public class WorldTests : SceneTest
 {
-    static T Private<T>(object target, string field) =>
-        (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
     [Fact]
     public void ChunksTileTheMapAroundTheOriginOnTheHeightFunction()
     {

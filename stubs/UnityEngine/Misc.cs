@@ -1,8 +1,11 @@
 // Stand-in for the Unity engine: meshes, animator, camera, UI text, input, application and the
-// inspector attributes. Nothing is drawn.
+// inspector attributes, JsonUtility. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Serialization.Metadata;
 
 namespace UnityEngine
 {
@@ -73,6 +76,28 @@ namespace UnityEngine
     public static class Application
     {
         public static string persistentDataPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unity-standin");
+    }
+
+    /// <summary>Public fields only, as Unity serialises them.</summary>
+    public static class JsonUtility
+    {
+        static readonly JsonSerializerOptions options = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { FieldsOnly } },
+        };
+
+        static void FieldsOnly(JsonTypeInfo info)
+        {
+            if (info.Kind != JsonTypeInfoKind.Object) return;
+            for (int i = info.Properties.Count - 1; i >= 0; i--)
+            {
+                if (info.Properties[i].AttributeProvider is not FieldInfo) info.Properties.RemoveAt(i);
+            }
+        }
+
+        public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj.GetType(), options);
+        public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
     }
 
     [AttributeUsage(AttributeTargets.Field)]
