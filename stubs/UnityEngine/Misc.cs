@@ -12,7 +12,7 @@ namespace UnityEngine
     public class Mesh
     {
         Vector3[] points = new Vector3[0];
-        /// <summary>The corners of the vertices' box, which the physics step checks first.</summary>
+        /// <summary>The vertices' extent over the ground (x and z), which the physics step checks first.</summary>
         internal Vector3 min, max;
 
         public Vector3[] vertices
@@ -21,8 +21,8 @@ namespace UnityEngine
             set
             {
                 points = value;
-                min = new Vector3(value.DefaultIfEmpty().Min(v => v.x), value.DefaultIfEmpty().Min(v => v.y), value.DefaultIfEmpty().Min(v => v.z));
-                max = new Vector3(value.DefaultIfEmpty().Max(v => v.x), value.DefaultIfEmpty().Max(v => v.y), value.DefaultIfEmpty().Max(v => v.z));
+                min = new Vector3(value.DefaultIfEmpty().Min(v => v.x), 0, value.DefaultIfEmpty().Min(v => v.z));
+                max = new Vector3(value.DefaultIfEmpty().Max(v => v.x), 0, value.DefaultIfEmpty().Max(v => v.z));
             }
         }
         public int[] triangles = new int[0];

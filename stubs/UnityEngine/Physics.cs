@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Impulse }
+    public enum ForceMode { Impulse }
 
     public class Rigidbody : Component
     {
@@ -16,7 +16,7 @@ namespace UnityEngine
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            velocity += mode == ForceMode.Impulse ? force / mass : force * Time.fixedDeltaTime / mass;
+            velocity += force / mass;
         }
     }
 
@@ -39,7 +39,6 @@ namespace UnityEngine
 
     public struct ContactPoint
     {
-        public Vector3 point;
         public Vector3 normal;
     }
 
@@ -79,7 +78,7 @@ namespace UnityEngine
                     body.velocity.y = 0;
                 }
                 body.transform.position = p;
-                Touch(body, resting ? ground : null, new ContactPoint { point = p, normal = normal });
+                Touch(body, resting ? ground : null, new ContactPoint { normal = normal });
 
                 Collider own = body.gameObject.GetComponents<Collider>().FirstOrDefault(c => !c.isTrigger);
                 if (own == null) continue;

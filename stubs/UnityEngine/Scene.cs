@@ -133,6 +133,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogException(Exception e) { Console.Error.WriteLine($"{e.GetType().FullName}: {e.Message}\n{e.StackTrace}"); }
+        public static void LogException(Exception e) { Console.Error.WriteLine($"{e.GetType().Name}: {e.Message}\n{e.StackTrace}"); }
     }
 }
