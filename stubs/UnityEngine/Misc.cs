@@ -60,7 +60,7 @@ namespace UnityEngine
         public static bool visible = true;
     }
 
-    public enum KeyCode { None, Space }
+    public enum KeyCode { Space }
 
     /// <summary>Holds what the host sets until it sets something else.</summary>
     public static class Input
