@@ -54,7 +54,7 @@ public class MapGenerator : MonoBehaviour
         // GetHeight's mound sits and toward which the city offsets its coordinates.
         transform.position = new Vector3(-GetCenter().x, 0, -GetCenter().y);
 
-        float time = System.DateTime.Now.Millisecond;
+        float time = Time.realtimeSinceStartup * 1000;
 
         for (int i=0;i<WIDTH;i++)
         {
@@ -65,13 +65,13 @@ public class MapGenerator : MonoBehaviour
                 GameObject land = Instantiate(TERRAIN, transform.position + new Vector3(di, 0, dj), transform.rotation,transform);
             }
         }
-        time = System.DateTime.Now.Millisecond - time;
+        time = Time.realtimeSinceStartup * 1000 - time;
         Debug.Log(time);
 
-        time = System.DateTime.Now.Millisecond;
+        time = Time.realtimeSinceStartup * 1000;
         // The city is created after the terrain; its Start reads size and seed from this object.
         CREATED_CITY = Instantiate(CITY, transform.position, transform.rotation, transform);
-        time = System.DateTime.Now.Millisecond - time;
+        time = Time.realtimeSinceStartup * 1000 - time;
         Debug.Log(time);
         READY = true;
     }

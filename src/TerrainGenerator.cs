@@ -52,10 +52,8 @@ public class TerrainGenerator : MonoBehaviour {
         {
             for(int j= 0; j <= this.SAMPLING_RATE+1; j++)
             {
-                // Computed in integer arithmetic before conversion to float, so positions are
-                // truncated when WIDTH is not a multiple of SAMPLING_RATE.
-                float u = j * WIDTH / this.SAMPLING_RATE;
-                float v = i * WIDTH / this.SAMPLING_RATE;
+                float u = (float)j * WIDTH / this.SAMPLING_RATE;
+                float v = (float)i * WIDTH / this.SAMPLING_RATE;
                 float w = GetComponentInParent<MapGenerator>().GetHeight(u+transform.position.x,v+transform.position.z);
                 // Row-major index with RATE + 2 vertices per row.
                 int k = i * (this.SAMPLING_RATE + 1+1) + j;

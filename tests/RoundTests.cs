@@ -129,6 +129,8 @@ public class RoundTests : SceneTest
             if (k > 0) game.Play(1, 0, 0, 0, 0, false);
             Assert.Equal(Ground(poses[k].position), Ground(ghost.transform.position));
             Assert.Equal(poses[k].rotation.ToString(), ghost.transform.rotation.ToString());
+            // MoveSpeed counts the ground plane only: depth moves do, falls and jumps do not.
+            if (k > 0) Assert.Equal((Ground(poses[k - 1].position) - Ground(poses[k].position)).magnitude * 15, ghost.m_animator.GetFloat("MoveSpeed"), 3);
         }
         game.Play(10, 0, 0, 0, 0, false);
         Assert.Equal(Ground(poses[^1].position), Ground(ghost.transform.position));

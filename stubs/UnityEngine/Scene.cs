@@ -128,6 +128,9 @@ namespace UnityEngine
         public static float fixedDeltaTime = 0.02f;
         /// <summary>Advances by fixedDeltaTime each frame.</summary>
         public static float time { get; internal set; }
+        private static readonly long start = System.Diagnostics.Stopwatch.GetTimestamp();
+        /// <summary>Wall-clock seconds since the engine was loaded.</summary>
+        public static float realtimeSinceStartup => (float)System.Diagnostics.Stopwatch.GetElapsedTime(start).TotalSeconds;
     }
 
     public static class Debug
