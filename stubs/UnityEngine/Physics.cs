@@ -8,15 +8,15 @@ namespace UnityEngine
 {
     public enum ForceMode { Impulse }
 
+    /// <summary>A body of mass 1.</summary>
     public class Rigidbody : Component
     {
-        public float mass = 1;
         public Vector3 velocity;
         internal Collider contact;
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            velocity += force / mass;
+            velocity += force;
         }
     }
 
