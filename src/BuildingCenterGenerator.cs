@@ -150,7 +150,7 @@ public class BuildingCenterGenerator : MonoBehaviour
             avg.y = Mathf.Max(avg.y, GetComponentInParent<MapGenerator>().GetHeight(boundingBox[i].x * scalei - center.x, boundingBox[i].y * scalej - center.y));
         }
         avg.x /= boundingBox.Count;
-        avg.z /= boundingBox.Count; ;
+        avg.z /= boundingBox.Count;
         return avg;
     }
 

@@ -81,7 +81,7 @@ public class CityGenerator : MonoBehaviour
         LENGTH=GetComponentInParent<MapGenerator>().GetLength()/UNIT_TO_METERS;
         
         // With a 1000 m map, 5 m units and 4 clusters this is 200 / 2 = 100 grid units.
-        SIZE_OF_CLUSTER= WIDTH/((int)Mathf.Sqrt((float)NUMBER_OF_CLUSTERS));
+        SIZE_OF_CLUSTER= WIDTH/((int)Mathf.Sqrt(NUMBER_OF_CLUSTERS));
         
         // Scales the noise so the density map spans about 40 noise units across, whatever the grid
         // size; 200 units gives 0.2.
@@ -269,8 +269,8 @@ public class CityGenerator : MonoBehaviour
             LineSegment edge = edges[i];
             // Subtracting origin moves from 0..map-size metres into world space, where
             // MapGenerator has put the map's centre on the world origin.
-            Vector2 start = new Vector2(scaleI * (float)(edge.p0.Value.x), scaleJ * (float)(edge.p0.Value.y))-origin;
-            Vector2 end = new Vector2(scaleI * (float)(edge.p1.Value.x), scaleJ * (float)(edge.p1.Value.y))-origin;
+            Vector2 start = new Vector2(scaleI * edge.p0.Value.x, scaleJ * edge.p0.Value.y)-origin;
+            Vector2 end = new Vector2(scaleI * edge.p1.Value.x, scaleJ * edge.p1.Value.y)-origin;
             
             // Each road is spawned at its start point, just above zero height, and SetMesh builds
             // its surface toward the end point from the offset end - start.

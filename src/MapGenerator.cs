@@ -46,7 +46,7 @@ public class MapGenerator : MonoBehaviour
         
         // Chunks are laid out WIDTH by LENGTH, with WIDTH the integer square root: 100 gives 10 x
         // 10, while 50 gives 7 x 7 = 49.
-        WIDTH = (int)Mathf.Sqrt((float)NUMBER_OF_CHUNK);
+        WIDTH = (int)Mathf.Sqrt(NUMBER_OF_CHUNK);
         LENGTH = NUMBER_OF_CHUNK / WIDTH;
 
 
@@ -62,7 +62,7 @@ public class MapGenerator : MonoBehaviour
             {
                 int di = i * TerrainGenerator.getDimenssion();
                 int dj = j * TerrainGenerator.getDimenssion();
-                GameObject land = Instantiate(TERRAIN, transform.position + new Vector3(di, 0, dj), transform.rotation,transform);
+                Instantiate(TERRAIN, transform.position + new Vector3(di, 0, dj), transform.rotation,transform);
             }
         }
         time = Time.realtimeSinceStartup * 1000 - time;
