@@ -49,18 +49,18 @@ public class BuildingCenterGenerator : MonoBehaviour
         for (int i = 0; i < vertices.Length; i += RANGE)
         {
             Vector2 currCorner = filteredRegion[(i / RANGE) % n];
-            Vector2 majorSide = currCorner - filteredRegion[(i / RANGE + 1) % n];
-            Vector2 minorSide = currCorner - filteredRegion[mod(i / RANGE - 1, n)];
+            Vector2 nextSide = currCorner - filteredRegion[(i / RANGE + 1) % n];
+            Vector2 previousSide = currCorner - filteredRegion[mod(i / RANGE - 1, n)];
             // Moving along the angle bisector by d / sin(angle/2) keeps the edges d away from the
             // original edges. Example: a 90 degree corner with d = 6 gives 6 / sin(45) ≈ 8.49.
-            float sidewalkOffset = (roadWidht / 2 + SIDEWALK_WIDTH) / Mathf.Sin(2 * Mathf.PI * Vector2.Angle(majorSide, minorSide) / 360 / 2);
-            float buildingOffset = (roadWidht / 2) / Mathf.Sin(2 * Mathf.PI * Vector2.Angle(majorSide, minorSide) / 360 / 2);
+            float sidewalkOffset = (roadWidht / 2 + SIDEWALK_WIDTH) / Mathf.Sin(2 * Mathf.PI * Vector2.Angle(nextSide, previousSide) / 360 / 2);
+            float buildingOffset = (roadWidht / 2) / Mathf.Sin(2 * Mathf.PI * Vector2.Angle(nextSide, previousSide) / 360 / 2);
             // Both sides point away from the corner, so their normalized sum points into the block
             // along the bisector.
-            Vector2 offsetDir = (majorSide.normalized + minorSide.normalized).normalized;
-            if(Vector2.Angle(majorSide, minorSide) == 0){
+            Vector2 offsetDir = (nextSide.normalized + previousSide.normalized).normalized;
+            if(Vector2.Angle(nextSide, previousSide) == 0){
                 Debug.Log("test");
-                Debug.Log(Vector2.Angle(majorSide, minorSide));
+                Debug.Log(Vector2.Angle(nextSide, previousSide));
             }
             
             float minHeight = 20;

@@ -125,34 +125,34 @@ public class CityGenerator : MonoBehaviour
         
         // Smallest seed distance from the centre in grid units. With the defaults it is (5*50/5 +
         // 100/10)/2 = (50 + 10)/2 = 30, which keeps seeds off the central square.
-        int min = (5 * IN_BETWEEN_ROAD_DISTANCE / UNIT_TO_METERS + SIZE_OF_CLUSTER / (IN_BETWEEN_ROAD_DISTANCE / UNIT_TO_METERS))/2; //2 corners per cluster reach out of cluster space ; each cluster is asusumed to have a 8 m wide road outlining it
+        int minRadius = (5 * IN_BETWEEN_ROAD_DISTANCE / UNIT_TO_METERS + SIZE_OF_CLUSTER / (IN_BETWEEN_ROAD_DISTANCE / UNIT_TO_METERS))/2; //2 corners per cluster reach out of cluster space ; each cluster is asusumed to have a 8 m wide road outlining it
         // The largest distance is half the shorter side, so the polar draw stays around the grid.
-        int max1 = (WIDTH > LENGTH ? LENGTH : WIDTH)/2;
+        int maxRadius = (WIDTH > LENGTH ? LENGTH : WIDTH)/2;
 
         for (int i=0;i< NUMBER_OF_CLUSTERS; i++)
         {
             // Rejection sampling: a polar draw around the centre is kept with probability equal to
             // its density value. After 200 rejections the next draw is taken anyway, so each
             // cluster adds exactly one seed and the loop always ends.
-            int pow = max;
+            int attemptsLeft = max;
             while (true)
             {
                 // Both bounds are ints, so the int overload of Random.Range applies and the radius
-                // is a whole number from min up to max1 - 1.
-                float offsetI = UnityEngine.Random.Range(min, max1);
-                float offsetJ = UnityEngine.Random.Range(0, 2 * Mathf.PI);
-                Vector2 point = center + new Vector2(offsetI * Mathf.Cos(offsetJ), offsetI * Mathf.Sin(offsetJ));
+                // is a whole number from minRadius up to maxRadius - 1.
+                float radius = UnityEngine.Random.Range(minRadius, maxRadius);
+                float angle = UnityEngine.Random.Range(0, 2 * Mathf.PI);
+                Vector2 point = center + new Vector2(radius * Mathf.Cos(angle), radius * Mathf.Sin(angle));
                 if (UnityEngine.Random.value <= map[(int)point.x, (int)point.y])
                 {
                     points.Add(point);
                     break;
                 }
-                if(pow<=0)
+                if(attemptsLeft<=0)
                 {
                     points.Add(point);
                     break;
                 }
-                pow--;
+                attemptsLeft--;
             }
         }
     }
@@ -195,8 +195,8 @@ public class CityGenerator : MonoBehaviour
         {
             for (int n=0;n<N;n++)
             {
-                float offsetJ = n * 2 * Mathf.PI / N;
-                Vector2 point = center + new Vector2(m * offset * Mathf.Cos(offsetJ), m * offset * Mathf.Sin(offsetJ));
+                float angle = n * 2 * Mathf.PI / N;
+                Vector2 point = center + new Vector2(m * offset * Mathf.Cos(angle), m * offset * Mathf.Sin(angle));
                 points.Add(point);
             }
         }
@@ -208,7 +208,7 @@ public class CityGenerator : MonoBehaviour
         GenerateRandomPoints(map, points);
 
         //Grid packing delimiters
-        int roundrobin=(int)(UnityEngine.Random.Range(0.75f,1.25f)* (SIZE_OF_CLUSTER / (IN_BETWEEN_ROAD_DISTANCE / UNIT_TO_METERS)));
+        int gridSize=(int)(UnityEngine.Random.Range(0.75f,1.25f)* (SIZE_OF_CLUSTER / (IN_BETWEEN_ROAD_DISTANCE / UNIT_TO_METERS)));
 
         //CIRCLE 4 cluster TN 7 cluster => to closely far from TS
         int circle = (int)(UnityEngine.Random.Range(0.75f, 1.25f) * (SIZE_OF_CLUSTER / ((IN_BETWEEN_ROAD_DISTANCE / UNIT_TO_METERS))));
@@ -229,7 +229,7 @@ public class CityGenerator : MonoBehaviour
             //City cluster with grid style
             else if (map[(int)point.x, (int)point.y] > GRID_TRESH)
             {
-                GenerateGridPoints(points, point, roundrobin, circle);
+                GenerateGridPoints(points, point, gridSize, circle);
             }
         }
 
@@ -341,16 +341,16 @@ public class CityGenerator : MonoBehaviour
         {
             // Each edge runs from vertex i+1 back to vertex i, and the modulo closes the polygon
             // with the last-to-first edge.
-            Vector2 LineSegment = boundingBox[i] - boundingBox[(i + 1)%boundingBox.Count];
-            Vector2 up = new Vector2(-LineSegment.normalized.y, LineSegment.normalized.x).normalized;
+            Vector2 edge = boundingBox[i] - boundingBox[(i + 1)%boundingBox.Count];
+            Vector2 up = new Vector2(-edge.normalized.y, edge.normalized.x).normalized;
             // Trees go every 20 m, starting 10 m along the edge from vertex i and stopping 10 m
             // before its far end, set 10 m to one side along the perpendicular. An edge of 12 grid
             // units is 60 m, so trees stand at 10 and 30 m.
-            for (int del=10; del< LineSegment.magnitude* scalei-10; del+=20)
+            for (int del=10; del< edge.magnitude* scalei-10; del+=20)
             {
                 Vector3 start = new Vector3(0f, 0f, 0f);
-                start.x = boundingBox[i].x * scalei - origin.x - (LineSegment.normalized * del).x - up.x * 10;
-                start.z = boundingBox[i].y * scalej - origin.y - (LineSegment.normalized * del).y - up.y * 10;
+                start.x = boundingBox[i].x * scalei - origin.x - (edge.normalized * del).x - up.x * 10;
+                start.z = boundingBox[i].y * scalej - origin.y - (edge.normalized * del).y - up.y * 10;
                 // Sunk 0.5 m into the terrain.
                 start.y = GetComponentInParent<MapGenerator>().GetHeight(start.x, start.z)-0.5f;
                 Instantiate(TREE, start, Quaternion.identity, transform);
